@@ -24,7 +24,17 @@ namespace GardaNia.Connectors
         public static void Init()
         {
             AWSCredentials credentials = new BasicAWSCredentials(accessKey, secretKey);
-            s3Client = new AmazonS3Client(credentials, bucketRegion);
+            var config = new AmazonS3Config { RegionEndpoint = bucketRegion };
+
+            // GARDANIA_S3_URL points the client at another S3 server, such as a stand-in.
+            var serviceURL = Environment.GetEnvironmentVariable("GARDANIA_S3_URL");
+            if (serviceURL != null)
+            {
+                config.ServiceURL = serviceURL;
+                config.ForcePathStyle = true;
+            }
+
+            s3Client = new AmazonS3Client(credentials, config);
         }
 
         /// <summary>

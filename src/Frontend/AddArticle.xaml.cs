@@ -10,6 +10,7 @@ using Microsoft.Win32;
 using NetVips;
 using GardaNia.Classes;
 using GardaNia.Connectors;
+using Cache = GardaNia.Classes.Cache;
 
 namespace GardaNia.Frontend;
 
@@ -18,7 +19,7 @@ public partial class AddArticle : MetroWindow
     private readonly DialogOpeningMode _openMode;
     private readonly Article _article;
 
-    public AddArticle(DialogOpeningMode openingMode, Article articleData)
+    public AddArticle(DialogOpeningMode openingMode, Article? articleData = null)
     {
         InitializeComponent();
 
