@@ -26,6 +26,8 @@ public partial class MainWindow : MetroWindow
         S3_Connector.Init();
 
         FetchAllData();
+        dgv_article_data.ItemsSource = Cache.Articles;
+        dgv_groups_data.ItemsSource = Cache.Waregroups;
     }
 
     private void MetroWindow_Loaded(object sender, System.Windows.RoutedEventArgs e)
@@ -80,7 +82,8 @@ public partial class MainWindow : MetroWindow
     {
         AddArticle dialog = new(DialogOpeningMode.add);
         dialog.ShowDialog();
-        Get_Articles();
+        // The new article's photos are in S3 now, so the photo list is loaded again too.
+        FetchAllData();
         dgv_article_data.ItemsSource = Cache.Articles;
     }
 
@@ -88,6 +91,8 @@ public partial class MainWindow : MetroWindow
     {
         AddArticle dialog = new(DialogOpeningMode.edit, (Article)dgv_article_data.SelectedItem);
         dialog.ShowDialog();
+        Get_Articles();
+        dgv_article_data.ItemsSource = Cache.Articles;
     }
 
     private void Btn_article_delete_Click(object sender, System.Windows.RoutedEventArgs e)

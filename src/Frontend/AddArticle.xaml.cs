@@ -63,6 +63,17 @@ public partial class AddArticle : MetroWindow
         foreach (var waregroup in Cache.Waregroups) cbx_waregroup.Items.Add(waregroup.GetName());
     }
 
+    private int Get_SelectedWaregroupID()
+    {
+        var wgID = 0;
+        // wgID stays 0 if no cached group has the selected name. With duplicate names, the
+        // last match wins.
+        foreach (var wg in Cache.Waregroups)
+            if (wg.GetName() == cbx_waregroup.SelectedValue.ToString())
+                wgID = wg.Get_ID();
+        return wgID;
+    }
+
     #endregion
 
     private void LoadArticleDataToForm()
@@ -161,12 +172,7 @@ public partial class AddArticle : MetroWindow
             if (tbx_name.Text != "" && tbx_price.Text != "" && tbx_size.Text != "" && tbx_weight.Text != "" &&
                 cbx_waregroup.SelectedIndex != -1)
             {
-                var wgID = 0;
-                // wgID stays 0 if no cached group has the selected name. With duplicate names, the
-                // last match wins.
-                foreach (var wg in Cache.Waregroups)
-                    if (wg.GetName() == cbx_waregroup.SelectedValue.ToString())
-                        wgID = wg.Get_ID();
+                var wgID = Get_SelectedWaregroupID();
 
                 var insertedID = await api.Insert_NewArticle(tbx_name.Text, wgID, Convert.ToDouble(tbx_size.Text),
                     Convert.ToDouble(tbx_price.Text), Convert.ToDouble(tbx_weight.Text));
@@ -230,7 +236,33 @@ public partial class AddArticle : MetroWindow
         }
         else if (_openMode == DialogOpeningMode.edit)
         {
-            
+            if (tbx_name.Text != "" && tbx_price.Text != "" && tbx_size.Text != "" && tbx_weight.Text != "" &&
+                cbx_waregroup.SelectedIndex != -1)
+            {
+                api.Edit_Article(_article.Get_ID(), tbx_name.Text, Get_SelectedWaregroupID(), Convert.ToDouble(tbx_size.Text),
+                    Convert.ToDouble(tbx_price.Text), Convert.ToDouble(tbx_weight.Text));
+
+                var CacheDir = "Cache/";
+                if (!Directory.Exists(CacheDir))
+                    Directory.CreateDirectory(CacheDir);
+
+                // Only a photo that was picked again has its path in Tag. It replaces the old one
+                // under the same key, e.g. images/articles/12_1.jpg; the other photo stays as it is.
+                foreach (var (img, number) in new[] { (img_front, 1), (img_back, 2) })
+                    if (img.Tag != null)
+                    {
+                        Image.Thumbnail(img.Tag.ToString(), 500).WriteToFile($"{CacheDir}out_{number}.jpg");
+                        Task.Run(async () =>
+                            await S3_Connector.Upload_Object($"images/articles/{_article.Get_ID()}_{number}.jpg",
+                                $"{CacheDir}out_{number}.jpg")).GetAwaiter().GetResult();
+                    }
+
+                Close();
+            }
+            else
+            {
+                await DialogManager.ShowMessageAsync(this, "Es ist ein Fehler aufgetreten", "Es fehlen Daten");
+            }
         }
         else if (_openMode == DialogOpeningMode.delete)
         {

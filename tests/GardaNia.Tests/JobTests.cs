@@ -96,6 +96,20 @@ public class JobTests
     }
 
     [Fact]
+    public void Article_Edit_ChangesItsFields()
+    {
+        int id = NewArticle("Ohrring", NewWaregroup("Ohrringe").Get_ID(), 15);
+        int groupID = NewWaregroup("Ohrstecker").Get_ID();
+
+        // AddArticle's edit branch.
+        api.Edit_Article(id, "Ohrstecker Perle", groupID, 1.5, 19.9, 4);
+
+        Article article = api.Get_Articles().Result.Single(a => a.Get_ID() == id);
+        Assert.Equal(("Ohrstecker Perle", groupID, 1.5, 19.9, 4.0), (article.Get_Name(), article.Get_WaregroupID(), article.Get_Size(), article.Get_Price(), article.Get_Weight()));
+        Assert.Throws<HttpRequestException>(() => api.Edit_Article(-1, "x", groupID, 1, 1, 1));
+    }
+
+    [Fact]
     public void Article_Delete_RemovesOnlyItsPhotosAndRecord()
     {
         int groupID = NewWaregroup("Broschen").Get_ID();
