@@ -87,16 +87,28 @@ public partial class MainWindow : MetroWindow
         dgv_article_data.ItemsSource = Cache.Articles;
     }
 
-    private void Btn_article_edit_Click(object sender, System.Windows.RoutedEventArgs e)
+    private async void Btn_article_edit_Click(object sender, System.Windows.RoutedEventArgs e)
     {
+        if (dgv_article_data.SelectedIndex == -1)
+        {
+            await this.ShowMessageAsync("Ein Fehler ist aufgetreten", "Es wurde kein Artikel ausgewählt");
+            return;
+        }
+
         AddArticle dialog = new(DialogOpeningMode.edit, (Article)dgv_article_data.SelectedItem);
         dialog.ShowDialog();
         Get_Articles();
         dgv_article_data.ItemsSource = Cache.Articles;
     }
 
-    private void Btn_article_delete_Click(object sender, System.Windows.RoutedEventArgs e)
+    private async void Btn_article_delete_Click(object sender, System.Windows.RoutedEventArgs e)
     {
+        if (dgv_article_data.SelectedIndex == -1)
+        {
+            await this.ShowMessageAsync("Ein Fehler ist aufgetreten", "Es wurde kein Artikel ausgewählt");
+            return;
+        }
+
         AddArticle dialog = new(DialogOpeningMode.delete, (Article)dgv_article_data.SelectedItem);
         dialog.ShowDialog();
         Get_Articles();
@@ -190,16 +202,17 @@ public partial class MainWindow : MetroWindow
 
         foreach (Article article in Cache.Articles)
         {
-            QRCodeGenerator qrGenerator = new QRCodeGenerator();
+            using QRCodeGenerator qrGenerator = new QRCodeGenerator();
             // Each code encodes the article's markSold URL. Error correction level Q keeps the
             // code readable with roughly a quarter of it covered, which leaves room for the
             // centered logo.
-            QRCodeData qrCodeData = qrGenerator.CreateQrCode($"https://api.shop.example/articles/{article.Get_ID()}/markSold", QRCodeGenerator.ECCLevel.Q);
+            using QRCodeData qrCodeData = qrGenerator.CreateQrCode($"https://api.shop.example/articles/{article.Get_ID()}/markSold", QRCodeGenerator.ECCLevel.Q);
 
-            QRCode qrCode = new QRCode(qrCodeData);
+            using QRCode qrCode = new QRCode(qrCodeData);
             // 20 pixels per module, logo at 15 % of the width, no border around the logo, quiet
             // zone drawn. A 25-module code plus 4 quiet modules per side is 33 × 20 = 660 px wide.
-            Bitmap qrCodeImage = qrCode.GetGraphic(20, Color.Black, Color.White, new Bitmap(Properties.Resources.Logo_nur_Gesicht), 15, 0, true);
+            using Bitmap logo = new Bitmap(Properties.Resources.Logo_nur_Gesicht);
+            using Bitmap qrCodeImage = qrCode.GetGraphic(20, Color.Black, Color.White, logo, 15, 0, true);
 
             // Files are named by article ID, so a rerun overwrites the old image.
             string filePath = $"qr/{article.Get_ID()}.png";

@@ -78,11 +78,11 @@ namespace GardaNia.Classes
                                     // A file already on disk is reused, so a photo replaced in S3
                                     // under the same name is not fetched again. Each download
                                     // blocks the caller until it is done.
-                                    if(!File.Exists("qr/images/"+ article.ImageNameFront))Task.Run(async () => {
+                                    if(article.ImageNameFront != "" && !File.Exists("qr/images/"+ article.ImageNameFront))Task.Run(async () => {
                                         await S3_Connector.Download_Object("images/articles/" + article.ImageNameFront, "qr/images/" + article.ImageNameFront);
                                     }).GetAwaiter().GetResult();
 
-                                    if (!File.Exists("qr/images/" + article.ImageNameBack)) Task.Run(async () => {
+                                    if (article.ImageNameBack != "" && !File.Exists("qr/images/" + article.ImageNameBack)) Task.Run(async () => {
                                         await S3_Connector.Download_Object("images/articles/" + article.ImageNameBack, "qr/images/" + article.ImageNameBack);
                                     }).GetAwaiter().GetResult();
 
@@ -90,8 +90,11 @@ namespace GardaNia.Classes
                                     // Two decimals, e.g. 12.5 gives "€12.50". The decimal
                                     // separator follows the current culture.
                                     table.Cell().Element(Block).Text($"€{article.Get_Price():0.00}");
-                                    table.Cell().Element(Block).Image("qr/images/"+ article.ImageNameFront);
-                                    table.Cell().Element(Block).Image("qr/images/" + article.ImageNameBack);
+                                    // An article without a photo gets an empty cell, so the row keeps its five cells.
+                                    var front = table.Cell().Element(Block);
+                                    if (article.ImageNameFront != "") front.Image("qr/images/"+ article.ImageNameFront);
+                                    var back = table.Cell().Element(Block);
+                                    if (article.ImageNameBack != "") back.Image("qr/images/" + article.ImageNameBack);
                                     // For example, article 42 reads qr/42.png.
                                     table.Cell().Element(Block).Image("qr/" + article.Get_ID().ToString() + ".png");
                                 }

@@ -39,7 +39,8 @@ namespace GardaNia.Connectors
 
         /// <summary>
         /// Returns the objects whose key starts with directory. With the default empty prefix, the
-        /// prefix filter matches every key in the bucket.
+        /// prefix filter matches every key in the bucket. A listing page holds at most 1000 keys, so
+        /// the pages are read until the last one.
         /// </summary>
         public static async Task<List<S3Object>> Get_Objects(string directory = "")
         {
@@ -49,8 +50,15 @@ namespace GardaNia.Connectors
                 Prefix = directory
             };
 
-            var response = await s3Client.ListObjectsV2Async(request);
-            return response.S3Objects;
+            var objects = new List<S3Object>();
+            ListObjectsV2Response response;
+            do
+            {
+                response = await s3Client.ListObjectsV2Async(request);
+                objects.AddRange(response.S3Objects);
+                request.ContinuationToken = response.NextContinuationToken;
+            } while (response.IsTruncated);
+            return objects;
         }
 
         public static async Task Download_Object(string key, string filePath)

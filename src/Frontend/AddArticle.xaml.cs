@@ -169,13 +169,13 @@ public partial class AddArticle : MetroWindow
 
         if (_openMode == DialogOpeningMode.add)
         {
-            if (tbx_name.Text != "" && tbx_price.Text != "" && tbx_size.Text != "" && tbx_weight.Text != "" &&
-                cbx_waregroup.SelectedIndex != -1)
+            // A price, size or weight that is no number counts as missing, and so does a photo.
+            if (tbx_name.Text != "" && double.TryParse(tbx_price.Text, out var price) && double.TryParse(tbx_size.Text, out var size) &&
+                double.TryParse(tbx_weight.Text, out var weight) && cbx_waregroup.SelectedIndex != -1 && img_front.Tag != null && img_back.Tag != null)
             {
                 var wgID = Get_SelectedWaregroupID();
 
-                var insertedID = await api.Insert_NewArticle(tbx_name.Text, wgID, Convert.ToDouble(tbx_size.Text),
-                    Convert.ToDouble(tbx_price.Text), Convert.ToDouble(tbx_weight.Text));
+                var insertedID = await api.Insert_NewArticle(tbx_name.Text, wgID, size, price, weight);
 
                 var parts_front = img_front.Tag.ToString().Split(".");
                 var parts_back = img_back.Tag.ToString().Split(".");
@@ -190,8 +190,8 @@ public partial class AddArticle : MetroWindow
                 // Thumbnail fits the image into a 500 by 500 box and keeps the aspect ratio, e.g.
                 // 2000x1500 becomes 500x375. The output files have fixed names and are overwritten
                 // on every save.
-                Image.Thumbnail(img_front.Tag.ToString(), 500).WriteToFile($"{CacheDir}out_front.jpg");
-                Image.Thumbnail(img_back.Tag.ToString(), 500).WriteToFile($"{CacheDir}out_back.jpg");
+                using (var thumbnail = Image.Thumbnail(img_front.Tag.ToString(), 500)) thumbnail.WriteToFile($"{CacheDir}out_front.jpg");
+                using (var thumbnail = Image.Thumbnail(img_back.Tag.ToString(), 500)) thumbnail.WriteToFile($"{CacheDir}out_back.jpg");
 
 
                 // The image key is built from the ID returned by the insert, so the insert must
@@ -236,11 +236,10 @@ public partial class AddArticle : MetroWindow
         }
         else if (_openMode == DialogOpeningMode.edit)
         {
-            if (tbx_name.Text != "" && tbx_price.Text != "" && tbx_size.Text != "" && tbx_weight.Text != "" &&
-                cbx_waregroup.SelectedIndex != -1)
+            if (tbx_name.Text != "" && double.TryParse(tbx_price.Text, out var price) && double.TryParse(tbx_size.Text, out var size) &&
+                double.TryParse(tbx_weight.Text, out var weight) && cbx_waregroup.SelectedIndex != -1)
             {
-                api.Edit_Article(_article.Get_ID(), tbx_name.Text, Get_SelectedWaregroupID(), Convert.ToDouble(tbx_size.Text),
-                    Convert.ToDouble(tbx_price.Text), Convert.ToDouble(tbx_weight.Text));
+                api.Edit_Article(_article.Get_ID(), tbx_name.Text, Get_SelectedWaregroupID(), size, price, weight);
 
                 var CacheDir = "Cache/";
                 if (!Directory.Exists(CacheDir))
@@ -251,7 +250,7 @@ public partial class AddArticle : MetroWindow
                 foreach (var (img, number) in new[] { (img_front, 1), (img_back, 2) })
                     if (img.Tag != null)
                     {
-                        Image.Thumbnail(img.Tag.ToString(), 500).WriteToFile($"{CacheDir}out_{number}.jpg");
+                        using (var thumbnail = Image.Thumbnail(img.Tag.ToString(), 500)) thumbnail.WriteToFile($"{CacheDir}out_{number}.jpg");
                         Task.Run(async () =>
                             await S3_Connector.Upload_Object($"images/articles/{_article.Get_ID()}_{number}.jpg",
                                 $"{CacheDir}out_{number}.jpg")).GetAwaiter().GetResult();

@@ -50,6 +50,8 @@ public class JobTests
         Waregroup group = NewWaregroup("Ringe");
         int id = NewArticle("Silberring", group.Get_ID(), 12.5, "_1");
         int orphanID = NewArticle("Waise", -1, 1);
+        // More photos than one listing page (1000 keys) holds, all sorted before the article's.
+        Task.WaitAll(Enumerable.Range(0, 1000).Select(i => S3_Connector.Upload_Object($"images/articles/0_{i}.jpg", "Logo.png")).ToArray());
 
         FetchAllData();
 
@@ -141,6 +143,7 @@ public class JobTests
             NewArticle("Buttonrund", groupB, 3.5, "_1", "_2"),
             NewArticle("Herzanhänger", groupA, 12.5, "_1", "_2"),
             NewArticle("Verkauftanhänger", groupA, 99, "_1", "_2"),
+            NewArticle("Fotolos", groupA, 5),
         };
         // The address the QR code encodes.
         using (var client = new HttpClient())
@@ -169,6 +172,7 @@ public class JobTests
         {
             Assert.Contains("Herzanhänger", text);
             Assert.Contains("Buttonrund", text);
+            Assert.Contains("Fotolos", text);
             Assert.DoesNotContain("Verkauftanhänger", text);
         }
         Assert.True(sorted.IndexOf("Herzanhänger") < sorted.IndexOf("Buttonrund"), sorted);
