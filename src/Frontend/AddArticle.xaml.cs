@@ -197,10 +197,10 @@ public partial class AddArticle : MetroWindow
                 // The image key is built from the ID returned by the insert, so the insert must
                 // finish first. The front photo gets suffix _1 and the back gets _2, e.g. article
                 // 12 gives images/articles/12_1.jpg and 12_2.jpg.
-                var res_front = Task.Run(async () =>
+                Task.Run(async () =>
                     await S3_Connector.Upload_Object($"images/articles/{insertedID}_1.jpg",
                         $"{CacheDir}out_front.jpg")).GetAwaiter().GetResult();
-                var res_back = Task.Run(async () =>
+                Task.Run(async () =>
                     await S3_Connector.Upload_Object($"images/articles/{insertedID}_2.jpg",
                         $"{CacheDir}out_back.jpg")).GetAwaiter().GetResult();
 
