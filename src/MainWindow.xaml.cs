@@ -222,11 +222,7 @@ public partial class MainWindow : MetroWindow
         // PDF Erstellen
         string pdfFilePath = "qr\\Artikelliste.pdf";
         var result = await this.ShowMessageAsync("", "Sollen die Artikel nach Warengruppe sortiert werden?", MessageDialogStyle.AffirmativeAndNegative, new MetroDialogSettings { AffirmativeButtonText = "Ja", NegativeButtonText = "Nein" });
-        bool sort = false;
-        if (result == MessageDialogResult.Affirmative)
-            sort = true;
-        else
-            sort = false;
+        bool sort = result == MessageDialogResult.Affirmative;
         PDF_Generator pdfGenerator = new PDF_Generator();
         pdfGenerator.Generate(pdfFilePath, sort);
 
